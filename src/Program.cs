@@ -1,0 +1,6 @@
+namespace FenmeZo
+{
+    public partial class App : System.Windows.Application
+    {
+    }
+}
