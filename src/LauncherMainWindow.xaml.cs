@@ -10,8 +10,11 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml;
 using Microsoft.Win32;
+using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using System.IO.IsolatedStorage;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace FenmeZo
 {
@@ -115,7 +118,10 @@ namespace FenmeZo
                 // whole loop has finished.
                 Databases = new List<NAVDB>();
 
-                var srv = new Server(SQLServer);
+                // The PasswordBox belongs to the UI thread, so it is read through the Dispatcher.
+                var password = Dispatcher.Invoke(() => Password.Password);
+                // The databases are listed with the same authentication as the queries below.
+                var srv = Authentication == 1 ? new Server(new ServerConnection(SQLServer, UserName, password)) : new Server(SQLServer);
                 foreach (Database database in srv.Databases)
                 {
                     // Authentication index 0 means Windows authentication and 1 means SQL Server
@@ -129,16 +135,16 @@ namespace FenmeZo
                     if (Authentication == 1)
                     {
                         builder.UserID = UserName;
-                        builder.Password = Password.Password;
+                        builder.Password = password;
                     }
 
                     var conn = new SqlConnection(builder.ConnectionString);
                     conn.Open();
-                    conn.ChangeDatabase(database.Name);
 
                     var versionSqlCommand = new SqlCommand("SELECT [databaseversionno] FROM [$ndo$dbproperty]", conn);
                     try
                     {
+                        conn.ChangeDatabase(database.Name);
                         var reader2 = versionSqlCommand.ExecuteReader();
                         reader2.Read();
                         // This starting value is always replaced by one of the branches below.
@@ -208,18 +214,19 @@ namespace FenmeZo
 
         /// <summary>
         /// The main config's first appSettings element names, through its "file" attribute, a
-        /// separate settings file. The instance name and client port are read from that file. An
-        /// empty ConfigFile leaves the setup untouched.
+        /// separate settings file; a relative name is taken from the main config's folder. The
+        /// instance name and client port are read from that file. An empty ConfigFile leaves the
+        /// setup untouched, and no setup (nothing selected yet) does nothing.
         /// </summary>
         private void LoadConfigFile(NAVsetup setup)
         {
-            if (string.IsNullOrEmpty(setup.ConfigFile)) return;
+            if (setup == null || string.IsNullOrEmpty(setup.ConfigFile)) return;
 
             setup.MainConfig = new XmlDocument();
 
             setup.MainConfig.Load(setup.ConfigFile);
             setup.Settings = new XmlDocument();
-            setup.SettingsFileName = setup.MainConfig.GetElementsByTagName("appSettings")[0].Attributes["file"].InnerText;
+            setup.SettingsFileName = Path.Combine(Path.GetDirectoryName(setup.ConfigFile), setup.MainConfig.GetElementsByTagName("appSettings")[0].Attributes["file"].InnerText);
 
             setup.Settings.Load(setup.SettingsFileName);
             foreach (XmlNode set in setup.Settings.GetElementsByTagName("add"))
@@ -266,7 +273,22 @@ namespace FenmeZo
             startInfo.WindowStyle = ProcessWindowStyle.Hidden;
             startInfo.CreateNoWindow = true;
 
-            ServerProcess.Start();
+            try
+            {
+                ServerProcess.Start();
+            }
+            catch (Win32Exception exception)
+            {
+                // A missing server folder or executable: the tier is not running.
+                Dispatcher.Invoke(() =>
+                {
+                    ServerStatus.Background = new SolidColorBrush(Colors.Firebrick);
+                    ConsoleBlock.Text = "";
+                });
+                ServerIsStarting = false;
+                MessageBox.Show(exception.Message, filename);
+                return;
+            }
             // The running flag is set as soon as the process starts, before any output arrives.
             ServerRunning = true;
 
@@ -297,12 +319,17 @@ namespace FenmeZo
             Dispatcher.Invoke(() => { ConsoleBlock.Text = "Shutting down the Service Tier, wait ..."; });
 
             // A newline on standard input asks the console-mode tier to stop. The process was
-            // started with redirected input for this.
-            ServerProcess.StandardInput.Write('\n');
-            // Waits at most 60 000 ms (1 × 60 × 1000) for the tier to exit, then only reports the
-            // timeout and closes the handle.
+            // started with redirected input for this. A tier that has already exited by itself
+            // has no input left to write to.
+            if (!ServerProcess.HasExited)
+            {
+                ServerProcess.StandardInput.Write('\n');
+            }
+            // Waits at most 60 000 ms (1 × 60 × 1000) for the tier to exit, then kills it and
+            // reports the timeout.
             if (!ServerProcess.WaitForExit(1*60*1000))
             {
+                ServerProcess.Kill();
                 MessageBox.Show("Server has been forced to shut down! (Due to timeout)", "");
             }
             ServerProcess.Close();
@@ -332,6 +359,12 @@ namespace FenmeZo
                 if (DatabaseList.SelectedIndex == -1)
                 {
                     MessageBox.Show("Please Select a database before starting the server");
+                    return;
+                }
+                // A database detected as Older selected first leaves SelectedConfig null.
+                if (SelectedConfig == null)
+                {
+                    MessageBox.Show("Please select a database of NAV 2009 R2 or later");
                     return;
                 }
                 // Settings is only set by LoadConfigFile, so a missing config file for this
@@ -422,7 +455,17 @@ namespace FenmeZo
                         // This line is written with the invariant culture in WriteSetup.
                         Authentication = Int32.Parse(reader.ReadLine());
                         UserName = reader.ReadLine();
-                        Password.Password = reader.ReadLine();
+                        // The password is kept encrypted for the current Windows user. A setup
+                        // saved as plain text before that is taken as it is.
+                        var storedPassword = reader.ReadLine();
+                        try
+                        {
+                            Password.Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(storedPassword), null, DataProtectionScope.CurrentUser));
+                        }
+                        catch (Exception)
+                        {
+                            Password.Password = storedPassword;
+                        }
 
                         var Conf = new NAVsetup(NAVVersion.version2009R2) {
                             ConfigFile = reader.ReadLine(),
@@ -483,7 +526,7 @@ namespace FenmeZo
                     writer.WriteLine(Authentication.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
                     writer.WriteLine(UserName);
-                    writer.WriteLine(Password.Password);
+                    writer.WriteLine(Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Password.Password), null, DataProtectionScope.CurrentUser)));
 
                     writer.WriteLine(Config2009r2.ConfigFile);
                     writer.WriteLine(Config2009r2.ServerFolder);
@@ -593,8 +636,13 @@ namespace FenmeZo
 
         private void RtcButton_OnClick(object sender, RoutedEventArgs e)
         {
-            // Only an empty string is rejected here. A null folder passes this check.
-            if (SelectedConfig.ClientFolder == "")
+            if (SelectedConfig == null)
+            {
+                MessageBox.Show("Please select a database of NAV 2009 R2 or later");
+                return;
+            }
+            // A folder never set is null, and one cleared in the setup is empty.
+            if (string.IsNullOrEmpty(SelectedConfig.ClientFolder))
             {
                 MessageBox.Show("There is no client folder in the setup for " + SelectedConfig.VersionTxt);
                 return;
@@ -602,12 +650,25 @@ namespace FenmeZo
 
             var filename = SelectedConfig.ClientFolder + @"\Microsoft.Dynamics.Nav.Client.exe";
             var args = @"DynamicsNAV://localhost:" + SelectedConfig.ClientServicePort + "/" + SelectedConfig.InstanceName + @"//";
-            Process.Start(filename, args);
+            try
+            {
+                Process.Start(filename, args);
+            }
+            catch (Win32Exception exception)
+            {
+                MessageBox.Show(exception.Message, filename);
+            }
         }
 
         private void FinSqlButton_OnClick(object sender, RoutedEventArgs e)
         {
-            if (SelectedConfig.ClientFolder == "")
+            // After a refresh the list has no selection, though SelectedConfig is kept.
+            if (SelectedConfig == null || DatabaseList.SelectedIndex == -1)
+            {
+                MessageBox.Show("Please select a database of NAV 2009 R2 or later");
+                return;
+            }
+            if (string.IsNullOrEmpty(SelectedConfig.ClientFolder))
             {
                 MessageBox.Show("There is no client folder in the setup for " + SelectedConfig.VersionTxt);
                 return;
@@ -616,7 +677,14 @@ namespace FenmeZo
             var str = SelectedConfig.ClientFolder + @"\FINSQL.EXE";
             // Example: server "SQL1" and database "Demo" give servername=SQL1,Database=Demo.
             var str2 = "servername=" + SQLServer + ",Database=" + ((NAVDB) DatabaseList.SelectedItem).Name;
-            Process.Start(str, str2);
+            try
+            {
+                Process.Start(str, str2);
+            }
+            catch (Win32Exception exception)
+            {
+                MessageBox.Show(exception.Message, str);
+            }
         }
 
         private void DatabaseList_OnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
@@ -674,7 +742,12 @@ namespace FenmeZo
         private void DatabaseList_OnMouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // A double click toggles the tier. Stopping goes through ShutdownServer directly on
-            // the UI thread, which waits for the process to exit.
+            // the UI thread, which waits for the process to exit. A tier still starting is left
+            // alone, as the server button does.
+            if (ServerIsStarting)
+            {
+                return;
+            }
             if (ServerRunning == false)
             { 
                 ServerButton_OnClick(null, null);
