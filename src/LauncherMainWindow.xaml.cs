@@ -216,7 +216,7 @@ namespace FenmeZo
         /// The main config's first appSettings element names, through its "file" attribute, a
         /// separate settings file; a relative name is taken from the main config's folder. The
         /// instance name and client port are read from that file. An empty ConfigFile leaves the
-        /// setup untouched, and no setup (nothing selected yet) does nothing.
+        /// setup untouched, and no setup (an Older database selected first) does nothing.
         /// </summary>
         private void LoadConfigFile(NAVsetup setup)
         {
