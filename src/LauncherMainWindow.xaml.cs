@@ -49,8 +49,8 @@ namespace FenmeZo
             ConsoleTxt = "Server is not running.";
             SelectAuth.SelectedIndex = Authentication;
 
-            Closing += LaunsherMainWindow_Closing;
-            Loaded += LaunsherMainWindow_Loaded;
+            Closing += LauncherMainWindow_Closing;
+            Loaded += LauncherMainWindow_Loaded;
         }
 
         public string SQLServer { get; set; }
@@ -67,14 +67,14 @@ namespace FenmeZo
         public NAVsetup Config2016 { get; set; }
         public NAVsetup SelectedConfig { get; set; }
 
-        private void LaunsherMainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void LauncherMainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             var w = new Thread(Refresh);
 
             w.Start();
         }
 
-        private void LaunsherMainWindow_Closing(object sender, CancelEventArgs e)
+        private void LauncherMainWindow_Closing(object sender, CancelEventArgs e)
         {
             // A running tier is stopped before the settings are saved.
             if (ServerRunning)
