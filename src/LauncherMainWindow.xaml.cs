@@ -145,32 +145,31 @@ namespace FenmeZo
                     try
                     {
                         conn.ChangeDatabase(database.Name);
-                        var reader2 = versionSqlCommand.ExecuteReader();
-                        reader2.Read();
-                        // This starting value is always replaced by one of the branches below.
-                        NAVVersion ver = NAVVersion.version2015;
-                        int version2015 = reader2.GetInt32(0);
+                        var reader = versionSqlCommand.ExecuteReader();
+                        reader.Read();
+                        NAVVersion ver;
+                        int versionNo = reader.GetInt32(0);
 
                         // Maps [databaseversionno] to a product line by ascending thresholds, so
                         // the order of these checks matters. Example: 70500 is 2013, 70800 is 2013
                         // R2, 80100 is 2016, and anything below 120 is Older.
-                        if (version2015 < 120)
+                        if (versionNo < 120)
                         {
                             ver = NAVVersion.Older;
                         }
-                        else if (version2015 < 70200)
+                        else if (versionNo < 70200)
                         {
                             ver = NAVVersion.version2009R2;
                         }
-                        else if (version2015 < 70720)
+                        else if (versionNo < 70720)
                         {
                             ver = NAVVersion.version2013;
                         }
-                        else if (version2015 < 71000)
+                        else if (versionNo < 71000)
                         {
                             ver = NAVVersion.version2013r2;
                         }
-                        else if (version2015 < 80050)
+                        else if (versionNo < 80050)
                         {
                             ver = NAVVersion.version2015;
                         }
