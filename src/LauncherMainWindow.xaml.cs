@@ -69,9 +69,9 @@ namespace FenmeZo
 
         private void LauncherMainWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            var w = new Thread(Refresh);
+            var refreshThread = new Thread(Refresh);
 
-            w.Start();
+            refreshThread.Start();
         }
 
         private void LauncherMainWindow_Closing(object sender, CancelEventArgs e)
@@ -423,14 +423,14 @@ namespace FenmeZo
 
         private void FindConfigFile(NAVsetup setup)
         {
-            var d = new OpenFileDialog
+            var dialog = new OpenFileDialog
             {
                 CheckFileExists = true,
                 DefaultExt = ".config"
             };
-            bool? r = d.ShowDialog();
+            bool? result = dialog.ShowDialog();
             // The path changes only when the dialog returns true. Cancel keeps the old value.
-            if (r == true) setup.ConfigFile = d.FileName;
+            if (result == true) setup.ConfigFile = dialog.FileName;
         }
 
         /// <summary>
@@ -576,20 +576,20 @@ namespace FenmeZo
             SelectServerFolder(Config2013r2);
         }
 
-        private void SelectServerFolder(NAVsetup vi)
+        private void SelectServerFolder(NAVsetup setup)
         {
             // The dialog opens at the currently stored folder, and the stored value changes only
             // when the user confirms with OK.
             var dialog = new System.Windows.Forms.FolderBrowserDialog
             {
                 Description = "Select folder with NAV Service Tier executable",
-                SelectedPath = vi.ServerFolder,
+                SelectedPath = setup.ServerFolder,
                 ShowNewFolderButton = false
             };
             System.Windows.Forms.DialogResult result = dialog.ShowDialog();
             if (result == System.Windows.Forms.DialogResult.OK)
             {
-                vi.ServerFolder = dialog.SelectedPath;
+                setup.ServerFolder = dialog.SelectedPath;
             }
         }
 
@@ -618,18 +618,18 @@ namespace FenmeZo
             SelectClientFolder(Config2013r2);
         }
 
-        private void SelectClientFolder(NAVsetup vi)
+        private void SelectClientFolder(NAVsetup setup)
         {
             var dialog = new System.Windows.Forms.FolderBrowserDialog
             {
                 Description = "Select folder with NAV Development Environment (FINSQL.EXE)",
-                SelectedPath = vi.ClientFolder,
+                SelectedPath = setup.ClientFolder,
                 ShowNewFolderButton = false
             };
             System.Windows.Forms.DialogResult result = dialog.ShowDialog();
             if (result == System.Windows.Forms.DialogResult.OK)
             {
-                vi.ClientFolder = dialog.SelectedPath;
+                setup.ClientFolder = dialog.SelectedPath;
             }
         }
 
@@ -673,16 +673,16 @@ namespace FenmeZo
                 return;
             }
 
-            var str = SelectedConfig.ClientFolder + @"\FINSQL.EXE";
+            var filename = SelectedConfig.ClientFolder + @"\FINSQL.EXE";
             // Example: server "SQL1" and database "Demo" give servername=SQL1,Database=Demo.
-            var str2 = "servername=" + SQLServer + ",Database=" + ((NAVDB) DatabaseList.SelectedItem).Name;
+            var args = "servername=" + SQLServer + ",Database=" + ((NAVDB) DatabaseList.SelectedItem).Name;
             try
             {
-                Process.Start(str, str2);
+                Process.Start(filename, args);
             }
             catch (Win32Exception exception)
             {
-                MessageBox.Show(exception.Message, str);
+                MessageBox.Show(exception.Message, filename);
             }
         }
 
