@@ -466,40 +466,35 @@ namespace FenmeZo
                             Password.Password = storedPassword;
                         }
 
-                        var Conf = new NAVsetup(NAVVersion.version2009R2) {
+                        Config2009r2 = new NAVsetup(NAVVersion.version2009R2) {
                             ConfigFile = reader.ReadLine(),
                             ServerFolder = reader.ReadLine(),
                             ClientFolder = reader.ReadLine()
                         };
-                        Config2009r2 = Conf;
 
-                        Conf = new NAVsetup(NAVVersion.version2013) {
+                        Config2013 = new NAVsetup(NAVVersion.version2013) {
                             ConfigFile = reader.ReadLine(),
                             ServerFolder = reader.ReadLine(),
                             ClientFolder = reader.ReadLine()
                         };
-                        Config2013 = Conf;
 
-                        Conf = new NAVsetup(NAVVersion.version2013r2) {
+                        Config2013r2 = new NAVsetup(NAVVersion.version2013r2) {
                             ConfigFile = reader.ReadLine(),
                             ServerFolder = reader.ReadLine(),
                             ClientFolder = reader.ReadLine()
                         };
-                        Config2013r2 = Conf;
 
-                        Conf = new NAVsetup(NAVVersion.version2015) {
+                        Config2015 = new NAVsetup(NAVVersion.version2015) {
                             ConfigFile = reader.ReadLine(),
                             ServerFolder = reader.ReadLine(),
                             ClientFolder = reader.ReadLine()
                         };
-                        Config2015 = Conf;
 
-                        Conf = new NAVsetup(NAVVersion.version2016) {
+                        Config2016 = new NAVsetup(NAVVersion.version2016) {
                             ConfigFile = reader.ReadLine(),
                             ServerFolder = reader.ReadLine(),
                             ClientFolder = reader.ReadLine()
                         };
-                        Config2016 = Conf;
                     }
                 }
             }
